@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+using  SeedKeyClientLibrary.Models;
+
+namespace SeedKeyClientLibrary.Authentication
+{
+    public interface IAuthenticationClient
+    {
+         Task<Token> GetAuthentication();
+         Token CachedToken { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SeedKeyClientLibrary.Models.Response
+{
+	public class KeyResponse
+	{
+		public string key { get; set; }
+	}
+}

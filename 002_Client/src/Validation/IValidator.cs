@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace SeedKeyClientLibrary.Validation
+{
+    public interface IValidator<T>
+   {
+      bool validateRequest(T request,out List<string> msg);
+   }
+}
