@@ -3,8 +3,6 @@ using System.IO;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
-using Android.Content.Res;
-using Android.Graphics;
 using Android.OS;
 using Android.Views;
 using AndroidX.Core.App;

@@ -9,7 +9,23 @@ namespace StreetTunerMobile.Droid {
     ///  a new item is added that contains a reference, such as making a new xml
     ///  resource)
     /// </summary>
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
     public partial class Resource {
+        
+        static Resource()
+        {
+            global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+        }
+        
+        public partial class Style {
+            static Style() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Style() {
+            }
+        }
+        
         public partial class Styleable {
             
             private Styleable() {

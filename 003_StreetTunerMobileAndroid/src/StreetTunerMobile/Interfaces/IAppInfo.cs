@@ -1,0 +1,9 @@
+namespace StreetTunerMobile.Interfaces
+{
+    public interface IAppInfo
+    {
+        string GetAppVersion();
+        string GetEulaUri();
+        string GetSoftwareVersionNumber();
+    }
+}

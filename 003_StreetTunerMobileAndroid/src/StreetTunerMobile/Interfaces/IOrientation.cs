@@ -1,0 +1,7 @@
+namespace StreetTunerMobile.Interfaces
+{
+    public interface IOrientation
+    {
+        void LockOrientation(bool lockOrientation);
+    }
+}
