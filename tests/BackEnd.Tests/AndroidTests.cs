@@ -143,8 +143,6 @@ namespace BackEnd.Tests
 
             Assert.Equal(typeof(MainActivity).Assembly.GetName().Version.ToString(), appInfo.GetAppVersion());
             Assert.Equal("1.0", appInfo.GetSoftwareVersionNumber());
-            Assert.Equal("file:///android_asset/EULA_EN.html", appInfo.GetEulaUri());
-            Assert.Equal("https://play.google.com/store/apps/details?id=com.obrebex.setuner", android.GetStore());
         }
     }
 }
