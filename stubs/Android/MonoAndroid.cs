@@ -48,8 +48,7 @@ namespace Android.App
 
         public void RequestPermissions(string[] permissions, int requestCode)
         {
-            XNamespace android = "http://schemas.android.com/apk/res/android";
-            var declared = AppManifest.Elements("uses-permission").Select(p => (string)p.Attribute(android + "name"));
+            var declared = AppManifest.Elements("uses-permission").Select(p => (string)p.Attribute(AndroidNamespace + "name"));
             Granted.UnionWith(permissions.Intersect(declared));
         }
 
@@ -68,6 +67,7 @@ namespace Android.Content
     public class Context
     {
         internal static readonly HashSet<string> Granted = new HashSet<string>();
+        internal static readonly XNamespace AndroidNamespace = "http://schemas.android.com/apk/res/android";
         internal static XElement AppManifest => XElement.Load(System.IO.Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"));
 
         public string PackageName => (string)AppManifest.Attribute("package");
@@ -121,8 +121,7 @@ namespace Android.Content.PM
     {
         public PackageInfo GetPackageInfo(string packageName, int flags)
         {
-            XNamespace android = "http://schemas.android.com/apk/res/android";
-            return new PackageInfo { VersionName = (string)Context.AppManifest.Attribute(android + "versionName") };
+            return new PackageInfo { VersionName = (string)Context.AppManifest.Attribute(Context.AndroidNamespace + "versionName") };
         }
     }
 

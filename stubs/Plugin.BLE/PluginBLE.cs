@@ -43,7 +43,8 @@ namespace Plugin.BLE
 
 		public int ScanTimeout { get; set; }
 		public ScanMode ScanMode { get; set; }
-		public bool IsScanning { get; private set; }
+		// A scan answers at once with the devices in range, so none is ever still running.
+		public bool IsScanning => false;
 		public event EventHandler<DeviceEventArgs> DeviceDiscovered;
 		public event EventHandler<DeviceEventArgs> DeviceConnected;
 		public event EventHandler<DeviceEventArgs> DeviceDisconnected;
@@ -56,19 +57,16 @@ namespace Plugin.BLE
 
 		public Task StartScanningForDevicesAsync()
 		{
-			IsScanning = true;
 			if (radio.State == BluetoothState.On)
 			{
 				foreach (Dongle dongle in inRange.ToList())
 					DeviceDiscovered?.Invoke(this, new DeviceEventArgs(dongle));
 			}
-			IsScanning = false;
 			return Task.CompletedTask;
 		}
 
 		public Task StopScanningForDevicesAsync()
 		{
-			IsScanning = false;
 			return Task.CompletedTask;
 		}
 

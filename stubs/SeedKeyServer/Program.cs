@@ -44,7 +44,7 @@ namespace SeedKeyServer
 				return Results.Json(new { access_token = token, expires_in = minutes * 60, token_type = "Bearer" });
 			});
 
-			app.MapPost("/key/{oemid}", (string oemid, KeyBody body, HttpRequest request) =>
+			app.MapPost("/key/{oemid}", (KeyBody body, HttpRequest request) =>
 			{
 				string[] authorization = request.Headers.Authorization.ToString().Split(' ');
 				try
