@@ -105,6 +105,23 @@ namespace BackEnd.Tests
 		}
 
 		[Fact]
+		public async Task BleRead_FailsWhenTheAnswerDoesNotComplete_AndFindsAnAnswerThatCompletedDuringTheWriteDelay()
+		{
+			byte[] incomplete = { 0xBF, 0x00, 0x09, 0x11, 0x22, 0x33 };
+			byte[] frame = { 0xBF, 0x00, 0x02, 0x11, 0x22, 0x33, 0x44 };
+			byte[] answer = new byte[frame.Length];
+			await Connect();
+
+			Assert.True(await comm.BleWrite(incomplete, 0));
+			Assert.False(await comm.BleRead(answer, 0));
+			Assert.Equal(new byte[frame.Length], answer);
+
+			Assert.True(await comm.BleWrite(frame, 200));
+			Assert.True(await comm.BleRead(answer, 0));
+			Assert.Equal(frame, answer);
+		}
+
+		[Fact]
 		public async Task ProgramMode_AnswerIsTheFourByteAck()
 		{
 			byte[] ack = { 0xEC, 0x00, 0x01, 0x02 };

@@ -303,7 +303,7 @@ namespace LorroLia
             {
                 if (cancellationToken.IsCancellationRequested)
                 {
-                    MsgComplete = true;
+                    return false;
                 }
                 else
                 {
@@ -327,6 +327,7 @@ namespace LorroLia
 				await notifyCharacteristic.StartUpdatesAsync();
 				int startingPosition = 0;
                 gotAck = false;
+				MsgComplete = false;
                 while (startingPosition < req.Length)
                 {
                     int packetLength = Math.Min(20, req.Length - startingPosition);
@@ -339,7 +340,6 @@ namespace LorroLia
                     }
                     startingPosition += 20;
                 }
-				MsgComplete = false;
 			}
 			catch (Exception)
 			{
