@@ -52,8 +52,7 @@ namespace LorroLia
 			List<IDevice> deviceList = new List<IDevice>();
 			adapter.DeviceDiscovered += (s, a) =>
 			{
-				IDevice device = a.Device;
-				deviceList.Add(device);
+				deviceList.Add(a.Device);
 			};
 			if (!adapter.IsScanning)
 			{
@@ -66,7 +65,7 @@ namespace LorroLia
 			if (ble.State == Plugin.BLE.Abstractions.Contracts.BluetoothState.Off
 									 || ble.State == Plugin.BLE.Abstractions.Contracts.BluetoothState.Unavailable)
 			{
-				return false; ;
+				return false;
 				//Need user to turn on bluetooth
 			}
 			else
@@ -280,11 +279,10 @@ namespace LorroLia
                 CancellationTokenSource cts = new CancellationTokenSource();
                 cts.CancelAfter(TimeSpan.FromMilliseconds(10000));
                 bool msgComplete = await ReadResponse(cts.Token, msgCount);
-                if (msgComplete != false)
+                if (msgComplete)
                 {
                     result = true;
-                    List<byte> res = GetResponse();
-                    byte[] bytes = res.ToArray();
+                    byte[] bytes = GetResponse().ToArray();
                     int copyLength = Math.Min(bytes.Length, resp.Length);
                     for (int i = 0; i < copyLength; i++)
                         resp[i] = bytes[i];
